@@ -24,6 +24,7 @@ namespace ExchangeCloudConnector
 
         protected void Application_Start()
         {
+            App_Start.StructuremapMvc.Start();
             AreaRegistration.RegisterAllAreas();
             InjectionContextConfigurator.SetupContext(false);
 	

@@ -14,7 +14,7 @@ namespace ExchangeCloudConnector.ApiModels
         /// Anything other than exactly "Y", including null, lowercase "y" and surrounding spaces,
         /// yields No; it never fails.
         /// </summary>
-        public static ApiFlag TryParse(string value)
+        public static ApiFlag TryParse(this string value)
         {
             return value == "Y" ? ApiFlag.Yes : ApiFlag.No;
         }

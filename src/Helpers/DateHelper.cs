@@ -16,7 +16,7 @@ namespace ExchangeCloudConnector.Helpers
         /// </summary>
         private static XPathNavigator navigator;
 
-        public static string RoomWizardDate(DateTime dateTime, string timeZone = null)
+        public static string RoomWizardDate(this DateTime dateTime, string timeZone = null)
         {
             if (!string.IsNullOrEmpty(timeZone))
             {
@@ -26,7 +26,7 @@ namespace ExchangeCloudConnector.Helpers
             return dateTime.ToString(RoomWizardDateFormat);
         }
 
-        public static string RoomWizardTime(DateTime dateTime, string timeZone = null)
+        public static string RoomWizardTime(this DateTime dateTime, string timeZone = null)
         {
             if (!string.IsNullOrEmpty(timeZone))
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using ExchangeCloudConnector.ApiModels;
+using ExchangeCloudConnector.Exceptions;
 using ExchangeCloudConnector.Factories;
 using ExchangeCloudConnector.Models;
 using Microsoft.Exchange.WebServices.Data;

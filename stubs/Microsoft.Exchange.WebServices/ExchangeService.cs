@@ -88,7 +88,7 @@ namespace Microsoft.Exchange.WebServices.Data
                 T result;
                 lock (Organisation.Lock)
                     result = body(acting);
-                Trace("EwsResponse", request + ": NoError " + result);
+                Trace("EwsResponse", request + ": NoError");
                 return result;
             }
             catch (ServiceRemoteException e)

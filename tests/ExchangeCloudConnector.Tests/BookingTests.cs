@@ -122,6 +122,14 @@ namespace ExchangeCloudConnector.Tests
         }
 
         [Fact]
+        public void WithoutAServerUrlTheServerIsFoundFromTheServiceMailbox()
+        {
+            Pipeline.Config.EwsServerUrl = "";
+
+            Assert.Equal("0", Codes(Add("discovered@example.com", "090000", "100000")));
+        }
+
+        [Fact]
         public void ErrorsAnswerTheirCodes()
         {
             var missing = Api("command=get_bookings&range_start_date=" + Day + "&range_start_time=000000&range_end_date=" + Day + "&range_end_time=235959");

@@ -19,9 +19,9 @@ namespace StructureMap
     internal enum Scope { PerRequest, Singleton, HttpContext, Hybrid }
 
     /// <summary>One plugin type's default instance: how it is built and how long it lives.</summary>
-    internal class PluginFamily
+    internal class InstanceFamily
     {
-        [ThreadStatic] private static Dictionary<PluginFamily, object> threadInstances;
+        [ThreadStatic] private static Dictionary<InstanceFamily, object> threadInstances;
         private readonly object singletonLock = new object();
         private object singleton;
 
@@ -43,7 +43,7 @@ namespace StructureMap
                     if (HttpContext.Current != null)
                         return FromHttpContext(context);
                     if (threadInstances == null)
-                        threadInstances = new Dictionary<PluginFamily, object>();
+                        threadInstances = new Dictionary<InstanceFamily, object>();
                     object instance;
                     if (!threadInstances.TryGetValue(this, out instance))
                         threadInstances[this] = instance = Factory(context);
@@ -62,7 +62,7 @@ namespace StructureMap
 
     public class Container : IContainer, IContext
     {
-        private readonly Dictionary<Type, PluginFamily> families = new Dictionary<Type, PluginFamily>();
+        private readonly Dictionary<Type, InstanceFamily> families = new Dictionary<Type, InstanceFamily>();
 
         public void Configure(Action<ConfigurationExpression> action)
         {
@@ -71,22 +71,22 @@ namespace StructureMap
             expression.ApplyScans();
         }
 
-        internal PluginFamily Family(Type pluginType)
+        internal InstanceFamily Family(Type pluginType)
         {
             lock (families)
             {
-                PluginFamily family;
+                InstanceFamily family;
                 if (!families.TryGetValue(pluginType, out family))
-                    families[pluginType] = family = new PluginFamily { Factory = c => Build(pluginType) };
+                    families[pluginType] = family = new InstanceFamily { Factory = c => Build(pluginType) };
                 return family;
             }
         }
 
-        private PluginFamily FindFamily(Type pluginType)
+        private InstanceFamily FindFamily(Type pluginType)
         {
             lock (families)
             {
-                PluginFamily family;
+                InstanceFamily family;
                 return families.TryGetValue(pluginType, out family) ? family : null;
             }
         }

@@ -43,9 +43,9 @@ namespace StructureMap.Configuration.DSL.Expressions
     public class CreatePluginFamilyExpression<T>
     {
         private readonly Container container;
-        private readonly PluginFamily family;
+        private readonly InstanceFamily family;
 
-        internal CreatePluginFamilyExpression(Container container, PluginFamily family)
+        internal CreatePluginFamilyExpression(Container container, InstanceFamily family)
         {
             this.container = container;
             this.family = family;

@@ -79,12 +79,9 @@ namespace Microsoft.Exchange.WebServices.Data
         {
             foreach (var property in typeof(Appointment).GetProperties().Where(p => p.CanWrite))
                 property.SetValue(this, property.GetValue(source));
-            Resources = new AttendeeCollection();
-            Resources.Items.AddRange(source.Resources.Items);
-            RequiredAttendees = new AttendeeCollection();
-            RequiredAttendees.Items.AddRange(source.RequiredAttendees.Items);
-            OptionalAttendees = new AttendeeCollection();
-            OptionalAttendees.Items.AddRange(source.OptionalAttendees.Items);
+            Resources = source.Resources.Copy();
+            RequiredAttendees = source.RequiredAttendees.Copy();
+            OptionalAttendees = source.OptionalAttendees.Copy();
             ExtendedProperties = new ExtendedPropertyCollection();
             ExtendedProperties.Items.AddRange(source.ExtendedProperties.Items.Select(p =>
                 new ExtendedProperty { PropertyDefinition = p.PropertyDefinition, Value = p.Value }));
@@ -93,7 +90,7 @@ namespace Microsoft.Exchange.WebServices.Data
         /// <summary>Stores a copy in the folder's mailbox calendar, else the acting mailbox's.</summary>
         public void Save(FolderId parentFolderId)
         {
-            var target = parentFolderId.Mailbox == null ? null : parentFolderId.Mailbox.Address;
+            var target = parentFolderId.MailboxAddress;
             service.Call("CreateItem " + Subject, target, acting =>
             {
                 var mailbox = target ?? acting;

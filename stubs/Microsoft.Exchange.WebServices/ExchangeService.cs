@@ -116,7 +116,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public FindItemsResults<Appointment> FindAppointments(FolderId parentFolderId, CalendarView calendarView)
         {
-            var target = parentFolderId.Mailbox == null ? null : parentFolderId.Mailbox.Address;
+            var target = parentFolderId.MailboxAddress;
             return Call("FindItem CalendarView " + calendarView.StartDate + " - " + calendarView.EndDate, target, acting =>
                 new FindItemsResults<Appointment>(Organisation.Calendar(target ?? acting)
                     .Where(a => a.Start < calendarView.EndDate && a.End > calendarView.StartDate)
@@ -127,7 +127,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public FindItemsResults<Item> FindItems(FolderId parentFolderId, SearchFilter searchFilter, ItemView view)
         {
-            var target = parentFolderId.Mailbox == null ? null : parentFolderId.Mailbox.Address;
+            var target = parentFolderId.MailboxAddress;
             var filter = (SearchFilter.IsEqualTo)searchFilter;
             return Call("FindItem IsEqualTo " + filter.Value, target, acting =>
                 new FindItemsResults<Item>(Organisation.Calendar(target ?? acting)

@@ -76,6 +76,13 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         internal readonly List<Attendee> Items = new List<Attendee>();
 
+        internal AttendeeCollection Copy()
+        {
+            var copy = new AttendeeCollection();
+            copy.Items.AddRange(Items);
+            return copy;
+        }
+
         public Attendee Add(string smtpAddress)
         {
             var attendee = new Attendee { Address = smtpAddress };
@@ -110,6 +117,12 @@ namespace Microsoft.Exchange.WebServices.Data
         }
 
         public Mailbox Mailbox { get; private set; }
+
+        /// <summary>The folder's mailbox, or null for the acting mailbox's own folder.</summary>
+        internal string MailboxAddress
+        {
+            get { return Mailbox == null ? null : Mailbox.Address; }
+        }
     }
 
     public class ItemId

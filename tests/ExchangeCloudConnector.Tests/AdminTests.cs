@@ -29,23 +29,23 @@ namespace ExchangeCloudConnector.Tests
             return new JavaScriptSerializer().Serialize(((JsonResult)result).Data);
         }
 
-        private static string Expired()
+        private SiteConfigurationViewModel Page()
         {
-            return new EncryptionHelper().Encrypt(DateTime.Today.AddDays(-91).ToString("MMddyyyy"));
+            return (SiteConfigurationViewModel)((ViewResult)admin.Configuration()).Model;
         }
 
         [Fact]
         public void ConfigurationPageShowsTheServiceUserAndLicenceState()
         {
-            var page = (SiteConfigurationViewModel)((ViewResult)admin.Configuration()).Model;
+            var page = Page();
             Assert.Equal("svc@example.com", page.CurrentServiceUser);
             Assert.Equal("Demo -- 90 days remaining", page.CurrentLicenseKey);
             Assert.Equal("5.1.1", page.CurrentVersion);
 
             Pipeline.Config.DemoKey = null;
-            Assert.Equal("Unlicensed", ((SiteConfigurationViewModel)((ViewResult)admin.Configuration()).Model).CurrentLicenseKey);
-            Pipeline.Config.DemoKey = Expired();
-            Assert.Equal("Demo -- Expired", ((SiteConfigurationViewModel)((ViewResult)admin.Configuration()).Model).CurrentLicenseKey);
+            Assert.Equal("Unlicensed", Page().CurrentLicenseKey);
+            Pipeline.Config.DemoKey = Pipeline.ExpiredDemoKey();
+            Assert.Equal("Demo -- Expired", Page().CurrentLicenseKey);
         }
 
         [Fact]
@@ -97,7 +97,7 @@ namespace ExchangeCloudConnector.Tests
             Assert.Equal(LicenseKeyValidation.ValidDemo, validator.ValidateLicenseConfiguration());
             config.DemoKey = "not a demo key";
             Assert.Equal(LicenseKeyValidation.Invalid, validator.ValidateLicenseConfiguration());
-            config.DemoKey = Expired();
+            config.DemoKey = Pipeline.ExpiredDemoKey();
             Assert.Equal(LicenseKeyValidation.DemoExpired, validator.ValidateLicenseConfiguration());
             config.LicenseKey = "ABCDE-FGHIJ-KLMNO-PQRST";
             Assert.Equal(LicenseKeyValidation.DemoExpired, validator.ValidateLicenseConfiguration());
@@ -116,7 +116,7 @@ namespace ExchangeCloudConnector.Tests
             Assert.Equal(DateTime.Today, new LicenseKeyValidator(mapped, new EncryptionHelper()).GetDemoStartDate());
             Assert.Null(factory.MapFieldsToConfiguration(new SiteConfigurationViewModel(), current).DemoKey);
 
-            current.DemoKey = Expired();
+            current.DemoKey = Pipeline.ExpiredDemoKey();
             Assert.Equal(current.DemoKey, factory.MapFieldsToConfiguration(new SiteConfigurationViewModel { UseDemo = true }, current).DemoKey);
             Assert.Equal("", factory.MapFieldsToConfiguration(new SiteConfigurationViewModel { EnableAutodiscovery = true, EwsServerUrl = "https://other" }, current).EwsServerUrl);
         }

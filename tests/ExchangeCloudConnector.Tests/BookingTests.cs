@@ -151,7 +151,7 @@ namespace ExchangeCloudConnector.Tests
             Assert.Equal("2", Codes(refused));
             Assert.Equal("License Key Invalid", refused.Element(Kwe + "debug").Element(Kwe + "information").Value);
 
-            Pipeline.Config.DemoKey = new Helpers.EncryptionHelper().Encrypt(DateTime.Today.AddDays(-91).ToString("MMddyyyy"));
+            Pipeline.Config.DemoKey = ExpiredDemoKey();
             Assert.Equal("Demo Expired", GetBookings("licence@example.com", "000000", "235959").Element(Kwe + "debug").Element(Kwe + "information").Value);
         }
     }

@@ -61,6 +61,12 @@ namespace ExchangeCloudConnector.Tests
             Config.DemoKey = ObjectFactory.GetInstance<LicenseKeyValidator>().GenerateDemoKey();
         }
 
+        /// <summary>A demo key whose 90 days are over.</summary>
+        public static string ExpiredDemoKey()
+        {
+            return new EncryptionHelper().Encrypt(System.DateTime.Today.AddDays(-91).ToString("MMddyyyy"));
+        }
+
         public static XElement Api(string query)
         {
             return XElement.Parse(Get("api", query));

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Web;
 using System.Web.Routing;
+using ExchangeCloudConnector.ApiModels;
 using ExchangeCloudConnector.Helpers;
 using Xunit;
 using static ExchangeCloudConnector.Tests.Pipeline;
@@ -19,9 +20,9 @@ namespace ExchangeCloudConnector.Tests
             Assert.Matches("^[0-9]{8}$", result.Element(Kwe + "date").Value);
             Assert.Matches("^[0-9]{6}$", result.Element(Kwe + "time").Value);
             var connector = result.Element(Kwe + "connector");
-            Assert.Equal("RoomWizard Exchange Connector", connector.Element(Kwe + "name").Value);
-            Assert.Equal("RW_Exchange_5.1.1", connector.Element(Kwe + "short").Value);
-            Assert.Equal("5.1.1", connector.Element(Kwe + "version").Value);
+            Assert.Equal(AboutResult.NAME, connector.Element(Kwe + "name").Value);
+            Assert.Equal(string.Format(AboutResult.SHORT_NAME_FORMAT, AboutResult.VERSION), connector.Element(Kwe + "short").Value);
+            Assert.Equal(AboutResult.VERSION, connector.Element(Kwe + "version").Value);
         }
 
         [Theory]

@@ -3,6 +3,7 @@ using System.Xml.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
+using ExchangeCloudConnector.ApiModels;
 using ExchangeCloudConnector.Config;
 using ExchangeCloudConnector.Helpers;
 using StructureMap;
@@ -48,8 +49,8 @@ namespace ExchangeCloudConnector.Tests
             }
         }
 
-        public static readonly XNamespace Kwe = "http://www.eltafen.com/kwe/1.0/";
-        public static readonly XNamespace Rb = "http://www.eltafen.com/rb/1.0/";
+        public static readonly XNamespace Kwe = ResultBase.RESULT_NAMESPACE_URI;
+        public static readonly XNamespace Rb = ResultBase.BOOKING_NAMESPACE_URI;
 
         /// <summary>Settings as the admin page writes them: a service mailbox and the program's own demo.</summary>
         public static void UseDemo(bool impersonation = true)

@@ -15,7 +15,6 @@ namespace ExchangeCloudConnector.Tests
 {
     public class AdminTests
     {
-        private const string EwsUrl = "https://ews.example.com/EWS/Exchange.asmx";
         private readonly AdminController admin;
 
         public AdminTests()
@@ -54,7 +53,7 @@ namespace ExchangeCloudConnector.Tests
             Pipeline.Config.DemoKey = null;
             var file = (FileContentResult)admin.Configuration(new SiteConfigurationViewModel
             {
-                Username = "svc2@example.com", Password = "n3w", UseDemo = true, EwsServerUrl = EwsUrl, EnableApplicationImpersonation = true
+                Username = "svc2@example.com", Password = "n3w", UseDemo = true, EwsServerUrl = Pipeline.EwsUrl, EnableApplicationImpersonation = true
             });
 
             Assert.Equal("Site.config", file.FileDownloadName);
@@ -65,7 +64,7 @@ namespace ExchangeCloudConnector.Tests
             Assert.NotEqual("n3w", config.Attribute("password").Value);
             Assert.Equal("n3w", new EncryptionHelper().Decrypt(config.Attribute("password").Value));
             Assert.Equal(DateTime.Today.ToString("MMddyyyy"), new EncryptionHelper().Decrypt(config.Attribute("demoKey").Value));
-            Assert.Equal(EwsUrl, config.Attribute("ewsServerUrl").Value);
+            Assert.Equal(Pipeline.EwsUrl, config.Attribute("ewsServerUrl").Value);
         }
 
         [Fact]
@@ -78,10 +77,10 @@ namespace ExchangeCloudConnector.Tests
         [Fact]
         public void TestConnectionReportsWhatFailed()
         {
-            Assert.Equal("{\"success\":true}", Json(admin.TestConnection(new ConnectionInfo { Username = "svc@example.com", Password = "secret", EwsServerUrl = EwsUrl })));
+            Assert.Equal("{\"success\":true}", Json(admin.TestConnection(new ConnectionInfo { Username = "svc@example.com", Password = "secret", EwsServerUrl = Pipeline.EwsUrl })));
             Assert.Equal("{\"success\":true}", Json(admin.TestConnection(new ConnectionInfo { Username = "svc@example.com", Password = "secret", EnableAutoDiscovery = true })));
             Assert.Equal("{\"success\":false,\"errorMessage\":\"Request for data failed.\"}",
-                Json(admin.TestConnection(new ConnectionInfo { Username = "svc@example.com", Password = "", EwsServerUrl = EwsUrl })));
+                Json(admin.TestConnection(new ConnectionInfo { Username = "svc@example.com", Password = "", EwsServerUrl = Pipeline.EwsUrl })));
             Assert.Equal("{\"success\":false,\"errorMessage\":\"Autodiscovery failed.\"}",
                 Json(admin.TestConnection(new ConnectionInfo { Username = "svc", Password = "secret", EnableAutoDiscovery = true })));
         }
@@ -106,13 +105,13 @@ namespace ExchangeCloudConnector.Tests
         [Fact]
         public void MappingTheFormKeepsCurrentValuesAndStartsADemoOnlyOnce()
         {
-            var current = new SiteConfiguration { UserName = "svc@example.com", Password = "secret", EwsServerUrl = EwsUrl };
+            var current = new SiteConfiguration { UserName = "svc@example.com", Password = "secret", EwsServerUrl = Pipeline.EwsUrl };
             var factory = new SiteConfigurationViewModelFactory(new LicenseKeyValidator(current, new EncryptionHelper()));
 
             var mapped = factory.MapFieldsToConfiguration(new SiteConfigurationViewModel { UseDemo = true }, current);
             Assert.Equal("svc@example.com", mapped.UserName);
             Assert.Equal("secret", mapped.Password);
-            Assert.Equal(EwsUrl, mapped.EwsServerUrl);
+            Assert.Equal(Pipeline.EwsUrl, mapped.EwsServerUrl);
             Assert.Equal(DateTime.Today, new LicenseKeyValidator(mapped, new EncryptionHelper()).GetDemoStartDate());
             Assert.Null(factory.MapFieldsToConfiguration(new SiteConfigurationViewModel(), current).DemoKey);
 

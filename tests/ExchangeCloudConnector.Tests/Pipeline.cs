@@ -51,13 +51,14 @@ namespace ExchangeCloudConnector.Tests
 
         public static readonly XNamespace Kwe = ResultBase.RESULT_NAMESPACE_URI;
         public static readonly XNamespace Rb = ResultBase.BOOKING_NAMESPACE_URI;
+        public const string EwsUrl = "https://ews.example.com/EWS/Exchange.asmx";
 
         /// <summary>Settings as the admin page writes them: a service mailbox and the program's own demo.</summary>
         public static void UseDemo(bool impersonation = true)
         {
             Config.UserName = "svc@example.com";
             Config.Password = "secret";
-            Config.EwsServerUrl = "https://ews.example.com/EWS/Exchange.asmx";
+            Config.EwsServerUrl = EwsUrl;
             Config.EnableApplicationImpersonation = impersonation;
             Config.DemoKey = ObjectFactory.GetInstance<LicenseKeyValidator>().GenerateDemoKey();
         }

@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using ExchangeCloudConnector.Exceptions;
 using ExchangeCloudConnector.Models;
 using System.Linq;
@@ -13,7 +13,7 @@ namespace ExchangeCloudConnector.Helpers
     [PluginFamily(IsSingleton = true)]
     public class ExchangeNameResolver
     {
-        static Dictionary<string, ExchangeUser> cache = new Dictionary<string,ExchangeUser>();
+        static ConcurrentDictionary<string, ExchangeUser> cache = new ConcurrentDictionary<string,ExchangeUser>();
 
         private readonly IContainer context;
 

@@ -119,6 +119,11 @@ namespace ExchangeCloudConnector.Tests
             Assert.Equal("0", Codes(Add("plain@example.com", "090000", "100000", "&purpose=Plain")));
             Assert.Equal("Plain@090000", Purposes(GetBookings("plain@example.com", "000000", "235959")));
             Assert.Equal("2/103", Codes(GetBookings("nomailbox", "000000", "235959")));
+
+            // Requests resolve rooms at the same time through the one resolver and its cache.
+            var requests = System.Threading.Tasks.Task.Run(() => System.Threading.Tasks.Parallel.For(0, 5000, i =>
+                Assert.Equal("0", Codes(GetBookings(i + "@example.com", "000000", "235959")))));
+            Assert.True(requests.Wait(TimeSpan.FromMinutes(1)));
         }
 
         [Fact]
